@@ -174,8 +174,8 @@ namespace SimPad_Audio_Editor
 
             task.FileName = "SoX\\sox.exe";
             // Raw data has no header, so the format options come before the input file to describe
-            // it; -s marks the samples as signed.
-            task.Arguments = String.Format("-r 16k -b 16 -s -c 1 --endian little \"{0}\" \"{1}\"", from, to);
+            // it; -e signed-integer marks the samples as signed.
+            task.Arguments = String.Format("-r 16k -b 16 -e signed-integer -c 1 --endian little \"{0}\" \"{1}\"", from, to);
 
             if (File.Exists(to))
             {
