@@ -215,11 +215,12 @@ namespace SimPad_Audio_Editor
             string from = item.file;
 
             // The trailing underscore keeps the intermediate wave apart from any same-named .wav,
-            // e.g. a.wma gives a_.wav, which is deleted afterwards.
+            // e.g. a.wma gives a_.wav, which is deleted afterwards. -y overwrites one left over from
+            // an earlier run, as FFmpeg would otherwise wait for an answer in the hidden window.
             string tempOut = String.Format("{0}\\{1}_.wav", textBox, Path.GetFileNameWithoutExtension(from));
 
             task.FileName = "FFmpeg\\ffmpeg.exe";
-            task.Arguments = String.Format("-i \"{0}\" \"{1}\"", from, tempOut);
+            task.Arguments = String.Format("-y -i \"{0}\" \"{1}\"", from, tempOut);
 
             process.StartInfo = task;
             process.Start();
@@ -323,8 +324,8 @@ namespace SimPad_Audio_Editor
         }
 
         /// <summary>
-        /// Expects [temp wave path, target path]. The source is deleted after conversion. If the
-        /// target already exists, nothing is done and the button is not reset.
+        /// Expects [temp wave path, target path]. The source is deleted after a successful
+        /// conversion. If the target already exists, nothing is done and the button is not reset.
         /// </summary>
         public void convertRecording(Object parameters)
         {
@@ -351,6 +352,19 @@ namespace SimPad_Audio_Editor
             process.WaitForExit();
 
             process.Close();
+
+            // A target SoX could not write, e.g. in a missing folder, keeps the recording and
+            // brings the buttons back with the status unchanged.
+            if (!File.Exists(to))
+            {
+                sendMessage("ERROR: Conversion", to + " could not be saved.", "Error");
+                main.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
+                    delegate
+                    {
+                        main.converterSetButton();
+                    }));
+                return;
+            }
 
             try
             {
