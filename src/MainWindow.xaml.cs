@@ -181,8 +181,9 @@ namespace SimPad_Audio_Editor
             ButtonsReady(false);
             Thread convertThread = new Thread(converter.convertList);
             // convertList gets this single object. The order list, folder, window, LLEAP flag is
-            // what it unpacks, and the mode is fixed here on the UI thread.
-            object[] data = { listViewCopy, outputFolder, this, ModeSelector.SelectedItem == LleapMode };
+            // what it unpacks, and the mode is fixed here on the UI thread. The list is a copy, so
+            // files dropped during the run do not change the one the worker enumerates.
+            object[] data = { new List<conversionItem>(listViewCopy), outputFolder, this, ModeSelector.SelectedItem == LleapMode };
             convertThread.Start(data);
         }
 
@@ -355,7 +356,18 @@ namespace SimPad_Audio_Editor
 
                 if (ModeSelector.SelectedItem == LleapMode)
                 {
-                    File.Copy(loc, savePath);
+                    try
+                    {
+                        File.Copy(loc, savePath);
+                    }
+                    catch (Exception exe)
+                    {
+                        // E.g. a missing or read-only output folder; the recording stays and can
+                        // be saved again.
+                        sendMessage("ERROR: File not saved", savePath + " could not be saved.\n" + exe.Message, "Error");
+                        ButtonsReady(true);
+                        return;
+                    }
                     labelStatus.Content = "Ready to Record to .wav format.\nPlayback disabled because there is no recording.\nFile saved to Output folder.";
                     try
                     {
