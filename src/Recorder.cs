@@ -85,8 +85,10 @@ namespace SimPad_Audio_Editor
         public void recordToTemp(System.Windows.Controls.TextBox textBox, System.Windows.Controls.ComboBox sourceList)
         {
             // The temp file always has the same name, so each new recording replaces the previous
-            // one in the output folder.
-            recordingFile = System.String.Format("{0}\\tempRec.wav", textBox.Text);
+            // one in the output folder. It is named only at the start, so a folder chosen during
+            // the recording does not move the file that the stop reopens.
+            if (!recording)
+                recordingFile = System.String.Format("{0}\\tempRec.wav", textBox.Text);
 
             // Playback is torn down first so the reader releases the temp file. That file is
             // deleted before a new recording and reopened after a stop.
@@ -149,7 +151,7 @@ namespace SimPad_Audio_Editor
                 {
                     System.IO.File.Delete(recordingFile);
                 }
-                catch (IOException)
+                catch (Exception exe) when (exe is IOException || exe is UnauthorizedAccessException)
                 {
                     sendMessage("ERROR: IOException", recordingFile + " already exists and could not be deleted!", "Error");
                     return; 
@@ -184,6 +186,14 @@ namespace SimPad_Audio_Editor
             catch (NAudio.MmException exe)
             {
                 badRecording(sourceList, exe);
+                return;
+            }
+            catch (Exception exe) when (exe is IOException || exe is UnauthorizedAccessException)
+            {
+                // The temp file could not be created, e.g. in a missing or read-only folder.
+                sourceStream.Dispose();
+                sourceStream = null;
+                sendMessage("ERROR: IOException", recordingFile + " could not be created!\n" + exe.Message, "Error");
                 return;
             }
             if (Recording_Start != null)
@@ -294,8 +304,8 @@ namespace SimPad_Audio_Editor
             stream.PadWithZeroes = false;
             output.Init(stream);
 
-            // The handler rebuilds the player after each stop, so the next Play starts from the
-            // beginning.
+            // The handler rebuilds the player after each stop that stopPlaying did not make, so
+            // the next Play starts from the beginning.
             output.PlaybackStopped += output_PlaybackStopped;
         }
 
@@ -328,7 +338,8 @@ namespace SimPad_Audio_Editor
             if (output != null)
             {
                 // Stop is called only while playing; Dispose then releases the player in every
-                // state.
+                // state. The handler is unhooked first, so this stop does not rebuild the player.
+                output.PlaybackStopped -= output_PlaybackStopped;
                 if (output.PlaybackState == PlaybackState.Playing)
                 {
                     output.Stop();
@@ -497,8 +508,8 @@ namespace SimPad_Audio_Editor
                 sendMessage("ERROR: Audio Output", "Audio output device has been changed or removed \nThe output device will be reset \n" + e.Exception.Message, "Error");
                 e.Exception.Data.Clear();
             }
-            // Runs on every stop, including the natural end of the clip, so the player is always
-            // rebuilt from the start of the file.
+            // Runs at the natural end of the clip or on a device error, so the player is rebuilt
+            // from the start of the file.
             stopPlaying();
             if (Playback_Stopped != null)
             {
