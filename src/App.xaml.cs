@@ -97,7 +97,7 @@ namespace SimPad_Audio_Editor
             {
                 return formattableArg.ToString(format, formatProvider);
             }
-            return arg.ToString();
+            return arg == null ? String.Empty : arg.ToString();
         }
 
         #endregion
