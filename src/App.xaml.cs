@@ -84,7 +84,7 @@ namespace SimPad_Audio_Editor
                 suffix = " B";
             }
 
-            string precision = format.Substring(2);
+            string precision = format.Substring(fileSizeFormat.Length);
             if (String.IsNullOrEmpty(precision)) precision = "2";
             return String.Format("{0:N" + precision + "}{1}", size, suffix);
 
