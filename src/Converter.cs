@@ -36,7 +36,7 @@ namespace SimPad_Audio_Editor
             // order fails with InvalidCastException.
             Object[] paramList = (Object[])parameters;
             List<conversionItem> listItems = (List<conversionItem>) paramList[0];
-            string textBox = (string)paramList[1];
+            string outputFolder = (string)paramList[1];
             main = (MainWindow)paramList[2];
             lleapMode = (bool)paramList[3];
 
@@ -66,7 +66,7 @@ namespace SimPad_Audio_Editor
                         // .raw. A .wav in lleapMode, or a .raw outside it, is reported as
                         // unsupported. Other types are skipped silently, and matching is
                         // case-sensitive.
-                        switch ((string)item.type)
+                        switch (item.type)
                         {
                             case (".wav"):
                                 if(lleapMode)
@@ -74,7 +74,7 @@ namespace SimPad_Audio_Editor
                                     ok = false;
                                     break;
                                 }
-                                failed += convertWav(item, process, task, textBox);
+                                failed += convertWav(item, process, task, outputFolder);
                                 break;
                             case (".raw"):
                                 if(!lleapMode)
@@ -82,16 +82,16 @@ namespace SimPad_Audio_Editor
                                     ok = false;
                                     break;
                                 }
-                                failed += convertRawToWav(item, process, task, textBox);
+                                failed += convertRawToWav(item, process, task, outputFolder);
                                 break;
                             case (".wma"):
                                 if (lleapMode)
                                 {
-                                    failed += convertWmaToWav(item, process, task, textBox);
+                                    failed += convertWmaToWav(item, process, task, outputFolder);
                                 }
                                 else
                                 {
-                                    failed += convertWma(item, process, task, textBox);
+                                    failed += convertWma(item, process, task, outputFolder);
                                 }
                                 break;
                             default:
@@ -122,7 +122,7 @@ namespace SimPad_Audio_Editor
                 }));            
         }
 
-        private int convertWav(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertWav(conversionItem item, Process process, ProcessStartInfo task, string outputFolder)
         {
             int failed = 0;
             setListStatus(item, "Converting");
@@ -131,7 +131,7 @@ namespace SimPad_Audio_Editor
             
             // The target keeps the source's base name in the output folder, e.g. C:\in\a.wav
             // becomes <folder>\a.raw. An existing target is never overwritten.
-            string to = String.Format("{0}\\{1}.raw", textBox, Path.GetFileNameWithoutExtension(from));
+            string to = String.Format("{0}\\{1}.raw", outputFolder, Path.GetFileNameWithoutExtension(from));
             // The tool path is relative, so it resolves against the current working directory.
             task.FileName = "SoX\\sox.exe";
             // Output is 16 kHz, 16-bit, mono, little-endian.
@@ -163,14 +163,14 @@ namespace SimPad_Audio_Editor
             return failed;
         }
 
-        private int convertRawToWav(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertRawToWav(conversionItem item, Process process, ProcessStartInfo task, string outputFolder)
         {
             int failed = 0;
             setListStatus(item, "Converting");
 
             string from = item.file;
 
-            string to = String.Format("{0}\\{1}.wav", textBox, Path.GetFileNameWithoutExtension(from));
+            string to = String.Format("{0}\\{1}.wav", outputFolder, Path.GetFileNameWithoutExtension(from));
 
             task.FileName = "SoX\\sox.exe";
             // Raw data has no header, so the format options come before the input file to describe
@@ -206,7 +206,7 @@ namespace SimPad_Audio_Editor
          *  Uses 2 programs: FFmpeg for conversion from .wma to .wav, and
          *                   SoX for conversion from .wav to .raw.
          */
-        private int convertWma(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertWma(conversionItem item, Process process, ProcessStartInfo task, string outputFolder)
         {
             int failed = 0;
 
@@ -217,7 +217,7 @@ namespace SimPad_Audio_Editor
             // The trailing underscore keeps the intermediate wave apart from any same-named .wav,
             // e.g. a.wma gives a_.wav, which is deleted afterwards. -y overwrites one left over from
             // an earlier run, as FFmpeg would otherwise wait for an answer in the hidden window.
-            string tempOut = String.Format("{0}\\{1}_.wav", textBox, Path.GetFileNameWithoutExtension(from));
+            string tempOut = String.Format("{0}\\{1}_.wav", outputFolder, Path.GetFileNameWithoutExtension(from));
 
             task.FileName = "FFmpeg\\ffmpeg.exe";
             task.Arguments = String.Format("-y -i \"{0}\" \"{1}\"", from, tempOut);
@@ -230,7 +230,7 @@ namespace SimPad_Audio_Editor
             process.Close();
 
 
-            string to = String.Format("{0}\\{1}.raw", textBox, Path.GetFileNameWithoutExtension(from));
+            string to = String.Format("{0}\\{1}.raw", outputFolder, Path.GetFileNameWithoutExtension(from));
 
             task.FileName = "SoX\\sox.exe";
             task.Arguments = String.Format("\"{0}\" -r 16k -b 16 -c 1 --endian little \"{1}\"", tempOut, to);
@@ -287,14 +287,14 @@ namespace SimPad_Audio_Editor
             return failed;
         }
 
-        private int convertWmaToWav(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertWmaToWav(conversionItem item, Process process, ProcessStartInfo task, string outputFolder)
         {
             int failed = 0;
             setListStatus(item, "Converting");
 
             string from = item.file;
 
-            string to = String.Format("{0}\\{1}.wav", textBox, Path.GetFileNameWithoutExtension(from));
+            string to = String.Format("{0}\\{1}.wav", outputFolder, Path.GetFileNameWithoutExtension(from));
 
             task.FileName = "FFmpeg\\ffmpeg.exe";
             task.Arguments = String.Format("-i \"{0}\" \"{1}\"", from, to);
