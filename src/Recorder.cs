@@ -66,8 +66,7 @@ namespace SimPad_Audio_Editor
 
             foreach (var caps in source)
             {
-                string item = caps.ProductName;
-                sourceList.Items.Add(item);
+                sourceList.Items.Add(caps.ProductName);
             }
 
         }
@@ -161,7 +160,7 @@ namespace SimPad_Audio_Editor
 
             // -1 means no microphone is selected. The index is used directly as the WaveIn device
             // number, which holds because refresh adds devices in device order.
-            if (System.Convert.ToInt32(sourceList.SelectedIndex) == -1)
+            if (sourceList.SelectedIndex == -1)
             {
                 sendMessage("Input device", "Select a microphone.", "Information");
                 return;
