@@ -453,8 +453,7 @@ namespace SimPad_Audio_Editor
         {
             // The status text travels in sender, not the raising object; anything but a string
             // makes this cast throw.
-            String absoluteFilename = (String)sender;
-            labelStatus.Content = absoluteFilename;
+            labelStatus.Content = (String)sender;
         }
 
         /// <summary>
@@ -467,18 +466,17 @@ namespace SimPad_Audio_Editor
         {
             MessageBoxImage icon;
             MessageBoxButton buttons = MessageBoxButton.OK;
-            // Unknown types show no icon. Hand, Exclamation and Asterisk have the same values as
-            // Error, Warning and Information.
+            // Unknown types show no icon.
             switch (type)
             {
                 case "Error":
-                    icon = MessageBoxImage.Hand;
+                    icon = MessageBoxImage.Error;
                     break;
                 case "Warning":
-                    icon = MessageBoxImage.Exclamation;
+                    icon = MessageBoxImage.Warning;
                     break;
                 case "Information":
-                    icon = MessageBoxImage.Asterisk;
+                    icon = MessageBoxImage.Information;
                     break;
                 default:
                     icon = MessageBoxImage.None;
@@ -495,9 +493,9 @@ namespace SimPad_Audio_Editor
         /// </summary>
         private void conversionList_DragOver(object sender, DragEventArgs e)
         {
-            // true means reject. One .wav or .wma file is enough to allow the drag, while Drop
+            // One .wav or .wma file is enough to allow the drag, while Drop
             // filters each file again.
-            Boolean check = true;
+            Boolean reject = true;
             if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop, true) == true)
             {
                 foreach (String filepath in e.Data.GetData(System.Windows.DataFormats.FileDrop, true) as String[])
@@ -506,18 +504,18 @@ namespace SimPad_Audio_Editor
                     // not depend on the mode.
                     if (Path.GetExtension(filepath) == ".wav" || Path.GetExtension(filepath) == ".wma")
                     {
-                        check = false;
+                        reject = false;
                         break;
                     }
                 }
             }
             else
             {
-                check = false;
+                reject = false;
             }
 
             // When the drag is allowed, Effects keeps the value the system offered.
-            if (check)
+            if (reject)
             {
                 e.Effects = DragDropEffects.None;
                 e.Handled = true;
